@@ -243,15 +243,15 @@ namespace EvnoDor
                         if (!Measure.SkipIdenticValues || itemPreviousUploaded == null || itemCurrent.YItems[Found.Key] != itemPreviousUploaded.YItems[Found.Key] || isBreakPoint)
                         {
                             Measure.Series.Points.Add(new DataPoint(i2, itemCurrent.YItems[Found.Key]));
-                            itemPreviousUploaded = itemCurrent;
                         }
                     }
+                    itemPreviousUploaded = itemCurrent;
 
                     CheckTimeEnd = CheckTimeEnd.AddMilliseconds(checkIntervalMilliSeconds * -1 * 1000);
                     CheckTimeStart = CheckTimeEnd.AddMilliseconds(checkIntervalMilliSeconds * -1 * 1000);
                     i2--;
 
-                    i1--;
+                    // The next row is read by the break loop above, which steps i1 itself.
                     isBreakPoint = false;
                 }
                 else
