@@ -67,14 +67,13 @@ namespace SystemMonitor.Tests
         }
 
         /// <summary>What the host does: create the plug-in, CF_pluginInit, then CF_pluginShow.</summary>
-        public CFPlugin Start()
+        public void Start()
         {
             CFTools.StartupPath = HostFolder;
             Console.SetOut(Dialogs);
             Plugin = Host.Host.CreatePlugin(typeof(MonitorCPU).Assembly);
             Plugin.CF_pluginInit();
             Plugin.CF_pluginShow();
-            return Plugin;
         }
 
         public Chart Shown => (Chart)Plugin.Controls.Cast<Control>().Single();
