@@ -150,7 +150,7 @@ namespace EvnoDor
                 {
                     fancy = "  ";
                 }
-                MainChartTitle.Text = string.Format(fancy + "{0:n0}% CPU     аптайм {1:hh\\:mm}", value, Time);
+                MainChartTitle.Text = string.Format(fancy + "{0:n0}% CPU     аптайм {1:00}:{2:mm}", value, (int)Time.TotalHours, Time);
             }
 
         }

@@ -131,12 +131,12 @@ namespace EvnoDor
 
         public void LoadData(SpeedFanLogFile LogFile)
         {
-            List<string> lines = new List<string>();
+            List<string> lines = null;
 
             bool success = false;
             int tryes = 0;
             // A read can fail while the monitor is still writing the file, so it is retried up to
-            // 10 times; if every try fails, lines stays empty.
+            // 10 times, 50 ms apart; if every try fails, lines stays null and nothing is loaded.
             while (!success & tryes < 10)
             {
                 try
@@ -147,6 +147,7 @@ namespace EvnoDor
                 }
                 catch
                 {
+                    System.Threading.Thread.Sleep(50);
                 }
             }
 
@@ -155,6 +156,9 @@ namespace EvnoDor
             // Unchanged line count means nothing was appended, even if the write time moved.
             if (LogFile.LinesCount == lines.Count)
                 return;
+            // A folder without logs at Init takes the column names from the first file read here.
+            if (LogFieldNames.Count == 0 && LogFile.LinesCount == 0)
+                LogFieldNames.AddRange(lines[0].Split('\t'));
 
             // The first line is the header, so a fresh file starts at line 1. On a re-read it
             // restarts at the old count, the index just past the last row already read, so only

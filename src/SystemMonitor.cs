@@ -155,9 +155,8 @@ namespace EvnoDor
                                     screen.MonitorCPU = InitMonitorCPU(refreshRateSec.Value, intervalShowMin.Value);
                                     break;
                                 case ScreenType.MonitorSpace:
-                                        // A disk screen with an empty DISKSLIST is still added,
-                                        // but its MonitorSpace stays null, so showing or paging to
-                                        // it would dereference null.
+                                        // A disk screen with an empty DISKSLIST gets no
+                                        // MonitorSpace, so it is left out of the screens.
                                         if (!string.IsNullOrEmpty(disksList))
                                         {
                                             // The list is split on commas only, without trimming,
@@ -166,6 +165,8 @@ namespace EvnoDor
                                             if (listDisks.Count > 0)
                                                 screen.MonitorSpace = InitMonitorSpace(refreshRateSec.Value, listDisks);
                                         }
+                                        else
+                                            continue;
                                         break;
                                 case ScreenType.MonitorSpeedFan:
                                     List<SpeedFanMeasure> measures = new List<SpeedFanMeasure>();

@@ -68,8 +68,8 @@ namespace SystemMonitor.Tests
             Assert.Equal("", monitor.FormatByteAmountToString(1L << 50));
         }
 
-        [Fact]
-        public void SensorScreenDrawsEachMeasureAndTitlesItFromTheNewestRowAlsoWhenAppended()
+        /// <summary>The sensor screen alone, checking its log each second; the log holds three rows.</summary>
+        private static Run StartSensorScreen()
         {
             var run = new Run(new[] { "36000\t40\t30", "36003\t41\t30", "36006\t42\t31" });
             run.Edit("config.xml", config =>
@@ -78,6 +78,13 @@ namespace SystemMonitor.Tests
                 Run.Attribute(config, "//SCREEN", "RefreshRateSec", "1");
             });
             run.Start();
+            return run;
+        }
+
+        [Fact]
+        public void SensorScreenDrawsEachMeasureAndTitlesItFromTheNewestRowAlsoWhenAppended()
+        {
+            var run = StartSensorScreen();
             Chart chart = run.Shown;
 
             Assert.Equal("SpeedFan: CPU 42°C, HDD 31°C", chart.Titles[0].Text);
@@ -87,6 +94,25 @@ namespace SystemMonitor.Tests
             File.AppendAllLines(run.LogPath, new[] { "36009\t43\t32" });
             Assert.True(Run.PumpUntil(() => chart.Titles[0].Text == "SpeedFan: CPU 43°C, HDD 32°C"));
             Assert.Equal(new[] { 43d, 42d, 41d }, chart.Series[0].Points.Select(p => p.YValues[0]).Distinct());
+        }
+
+        [Fact]
+        public void RowsWrittenWhileTheWriterHoldsTheLogAreLoadedOnceWhenItLetsGo()
+        {
+            var run = StartSensorScreen();
+            Chart chart = run.Shown;
+
+            using (var writer = new StreamWriter(new FileStream(run.LogPath, FileMode.Append, FileAccess.Write, FileShare.None)))
+            {
+                writer.WriteLine("36009\t43\t32");
+                writer.Flush();
+                Run.Pump(1.5);
+            }
+            File.AppendAllLines(run.LogPath, new[] { "36012\t44\t32" });
+
+            Assert.True(Run.PumpUntil(() => chart.Titles[0].Text == "SpeedFan: CPU 44°C, HDD 32°C"));
+            // Row 0, with Temp1 40, is drawn only if the rows already read were loaded a second time.
+            Assert.Equal(new[] { 44d, 43d, 42d, 41d }, chart.Series[0].Points.Select(p => p.YValues[0]).Distinct());
         }
 
         [Fact]

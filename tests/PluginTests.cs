@@ -80,6 +80,17 @@ namespace SystemMonitor.Tests
         }
 
         [Fact]
+        public void ADiskScreenWithoutDisksIsLeftOut()
+        {
+            var run = new Run();
+            run.Edit("config.xml", config => ((XmlElement)config.SelectSingleNode("//SCREEN[@Type='MonitorSpace']")).RemoveAttribute("DisksList"));
+            run.Start();
+
+            Assert.True(run.Command("SYSMONBTNNEXT"));
+            Assert.StartsWith("SpeedFan: ", run.Shown.Titles[0].Text);
+        }
+
+        [Fact]
         public void HidePausesTheChartAndShowResumesItInPlace()
         {
             var run = new Run();
