@@ -173,14 +173,14 @@ namespace EvnoDor
             SpeedFanLogItem itemPreviousUploaded = null;
 
             DateTime CheckTimeEnd = itemCurrent.Time;
-            // Seconds per X slot, 60 / 600 = 0.1 with defaults; hence the * 1000 when building the
-            // window.
-            double checkIntervalMilliSeconds = (double)(IntervalShowMin) * 60 / (double)(XDOTS_PER_SCREEN);
-            DateTime CheckTimeStart = CheckTimeEnd.AddMilliseconds(checkIntervalMilliSeconds * -1 * 1000);
+            // Seconds per X slot, 60 / 600 = 0.1 with defaults.
+            double checkIntervalSeconds = (double)(IntervalShowMin) * 60 / (double)(XDOTS_PER_SCREEN);
+            DateTime CheckTimeStart = CheckTimeEnd.AddSeconds(-checkIntervalSeconds);
 
-            // i1 walks log rows from newest to oldest. i2 walks chart slots from right to left.
-            int i1 = LogReader.LogItems.Count - 1;
-            int i2 = XDOTS_PER_SCREEN - 1;
+            // rowIndex walks log rows from newest to oldest. slotIndex walks chart slots from right
+            // to left.
+            int rowIndex = LogReader.LogItems.Count - 1;
+            int slotIndex = XDOTS_PER_SCREEN - 1;
 
             bool isBreakPoint = false;
 
@@ -195,26 +195,26 @@ namespace EvnoDor
                 MainChartTitle.Text = titleText.Substring(0, titleText.Length - 2);
             }
 
-            while (i2 >= 0 && i1 >= 0)
+            while (slotIndex >= 0 && rowIndex >= 0)
             {
                 // разрывы графика
-                while (i1 > 0 && CheckTimeEnd < itemCurrent.Time)
+                while (rowIndex > 0 && CheckTimeEnd < itemCurrent.Time)
                 {
-                    i1--;
+                    rowIndex--;
                     itemPrevious = itemCurrent;
-                    itemCurrent = LogReader.LogItems[i1];
+                    itemCurrent = LogReader.LogItems[rowIndex];
                     // разрываем график
                     if ((itemPrevious.Time.Subtract(itemCurrent.Time)).TotalSeconds > BreakLimitSec)
                     {
                         CheckTimeEnd = itemCurrent.Time;
-                        CheckTimeStart = CheckTimeEnd.AddMilliseconds(checkIntervalMilliSeconds * -1 * 1000);
-                        BreakSeries.Points.Add(new DataPoint(i2, (double)AxisYMax));
-                        BreakSeries.Points.Add(new DataPoint(i2, (double)AxisYMin));
-                        BreakSeries.Points.Add(new DataPoint(i2, (double)AxisYMin) { IsEmpty = true });
+                        CheckTimeStart = CheckTimeEnd.AddSeconds(-checkIntervalSeconds);
+                        BreakSeries.Points.Add(new DataPoint(slotIndex, (double)AxisYMax));
+                        BreakSeries.Points.Add(new DataPoint(slotIndex, (double)AxisYMin));
+                        BreakSeries.Points.Add(new DataPoint(slotIndex, (double)AxisYMin) { IsEmpty = true });
                         foreach (KeyValuePair<int, int> Found in MeasureFound)
                         {
-                            Measures[Found.Value].Series.Points.Add(new DataPoint(i2, (double)itemPreviousUploaded.YItems[Found.Key]));
-                            Measures[Found.Value].Series.Points.Add(new DataPoint(i2, (double)AxisYMin) { IsEmpty = true });
+                            Measures[Found.Value].Series.Points.Add(new DataPoint(slotIndex, (double)itemPreviousUploaded.YItems[Found.Key]));
+                            Measures[Found.Value].Series.Points.Add(new DataPoint(slotIndex, (double)AxisYMin) { IsEmpty = true });
                         }
                         itemPreviousUploaded = null;
                         isBreakPoint = true;
@@ -223,16 +223,16 @@ namespace EvnoDor
 
                 // Skips empty slots until the window reaches the current row, so time without data
                 // takes up horizontal space.
-                while (CheckTimeStart > itemCurrent.Time && i2 > 0)
+                while (CheckTimeStart > itemCurrent.Time && slotIndex > 0)
                 {
-                    CheckTimeEnd = CheckTimeEnd.AddMilliseconds(checkIntervalMilliSeconds * -1 * 1000);
-                    CheckTimeStart = CheckTimeEnd.AddMilliseconds(checkIntervalMilliSeconds * -1 * 1000);
-                    i2--;
+                    CheckTimeEnd = CheckTimeEnd.AddSeconds(-checkIntervalSeconds);
+                    CheckTimeStart = CheckTimeEnd.AddSeconds(-checkIntervalSeconds);
+                    slotIndex--;
                 }
 
                 // Slot 0 and row 0 are never plotted; the walk stops as soon as either index
                 // reaches zero.
-                if (i2 > 0 && i1 > 0)
+                if (slotIndex > 0 && rowIndex > 0)
                 {
                     foreach (KeyValuePair<int, int> Found in MeasureFound)
                     {
@@ -242,16 +242,16 @@ namespace EvnoDor
                         // Right after a break it is always plotted.
                         if (!Measure.SkipIdenticValues || itemPreviousUploaded == null || itemCurrent.YItems[Found.Key] != itemPreviousUploaded.YItems[Found.Key] || isBreakPoint)
                         {
-                            Measure.Series.Points.Add(new DataPoint(i2, itemCurrent.YItems[Found.Key]));
+                            Measure.Series.Points.Add(new DataPoint(slotIndex, itemCurrent.YItems[Found.Key]));
                         }
                     }
                     itemPreviousUploaded = itemCurrent;
 
-                    CheckTimeEnd = CheckTimeEnd.AddMilliseconds(checkIntervalMilliSeconds * -1 * 1000);
-                    CheckTimeStart = CheckTimeEnd.AddMilliseconds(checkIntervalMilliSeconds * -1 * 1000);
-                    i2--;
+                    CheckTimeEnd = CheckTimeEnd.AddSeconds(-checkIntervalSeconds);
+                    CheckTimeStart = CheckTimeEnd.AddSeconds(-checkIntervalSeconds);
+                    slotIndex--;
 
-                    // The next row is read by the break loop above, which steps i1 itself.
+                    // The next row is read by the break loop above, which steps rowIndex itself.
                     isBreakPoint = false;
                 }
                 else
@@ -261,12 +261,12 @@ namespace EvnoDor
             }
 
             // The log ran out before the left edge, so a marker shows where the data begins.
-            if (i2 != 0)
+            if (slotIndex != 0)
             {
                 // чистим ненужную часть графика (осталось некоторое время в начале)
-                BreakSeries.Points.Add(new DataPoint((double)i2, (double)AxisYMax));
-                BreakSeries.Points.Add(new DataPoint((double)i2, (double)AxisYMin));
-                BreakSeries.Points.Add(new DataPoint((double)i2, (double)AxisYMin) { IsEmpty = true });
+                BreakSeries.Points.Add(new DataPoint((double)slotIndex, (double)AxisYMax));
+                BreakSeries.Points.Add(new DataPoint((double)slotIndex, (double)AxisYMin));
+                BreakSeries.Points.Add(new DataPoint((double)slotIndex, (double)AxisYMin) { IsEmpty = true });
             }
 
             MainChartArea.AxisX.Minimum = 0;
