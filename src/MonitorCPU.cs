@@ -46,9 +46,9 @@ namespace EvnoDor
             base.Init();
             // Seconds per X slot. With the default 1 minute over 600 slots, 60 / 600 = 0.1 s, so
             // the timer fires every 100 ms; at 120 minutes it is 12 s.
-            IntervalCheckSec = IntervalShowMin * (decimal)60 / (decimal)XDOTS_PER_SCREEN;
+            IntervalCheckSec = IntervalShowMin * 60m / XDOTS_PER_SCREEN;
             ListCPUValues = new List<float>();
-            MainTimer.Interval = (int)((decimal)1000 * IntervalCheckSec);
+            MainTimer.Interval = (int)(1000 * IntervalCheckSec);
         }
 
         protected override void InitChart()
@@ -139,7 +139,7 @@ namespace EvnoDor
 
             if (chartUpdatePaused == false)
             {
-                DataPoint point = new DataPoint(0, (double)value);
+                DataPoint point = new DataPoint(0, value);
                 MainChartSerie.Points.RemoveAt(0);
                 MainChartSerie.Points.Add(point);
 
@@ -172,7 +172,7 @@ namespace EvnoDor
                     CPUValue = ListCPUValues[i - (XDOTS_PER_SCREEN - ListCPUValues.Count)];
                 }
 
-                DataPoint point = new DataPoint(0, (double)CPUValue);
+                DataPoint point = new DataPoint(0, CPUValue);
                 MainChartSerie.Points.Add(point);
             }
         }

@@ -34,7 +34,7 @@ namespace EvnoDor
             XMAJOR_GRIDS = 5;
             // Computed here from the default IntervalShowMin of 1, giving 0.1 s, so drives are
             // re-read every 100 ms. A later IntervalShowMin change does not alter this value.
-            IntervalCheckSec = (decimal)IntervalShowMin * (decimal)60 / XDOTS_PER_SCREEN;
+            IntervalCheckSec = IntervalShowMin * 60m / XDOTS_PER_SCREEN;
             CPUCounter = new PerformanceCounter();
 
             MainChartAreaBackColor = Color.DimGray;
@@ -58,7 +58,7 @@ namespace EvnoDor
             base.Init();
             ListCPUValues = new List<float>();
 
-            MainTimer.Interval = (int)((decimal)1000 * IntervalCheckSec);
+            MainTimer.Interval = (int)(1000 * IntervalCheckSec);
 
             CPUCounter.CategoryName = "Processor";
             CPUCounter.CounterName = "% Processor Time";
@@ -163,14 +163,14 @@ namespace EvnoDor
                             long Free = D.TotalFreeSpace;
                             long Used = D.TotalSize - D.TotalFreeSpace;
 
-                            DataPoint pointFree = new DataPoint(i + 1, (double)Free);
+                            DataPoint pointFree = new DataPoint(i + 1, Free);
                             // Hides the free label when free space is under 1% of used space,
                             // because it would not fit the thin segment. When used space is 0, the
                             // label is always shown.
                             pointFree.Label = Used != 0 && (Free * 1d / (Used * 1d)) < 0.01 ? "" : FormatByteAmountToString(Free);
                             SerieFree.Points.Add(pointFree);
 
-                            DataPoint pointUsed = new DataPoint(i + 1, (double)Used);
+                            DataPoint pointUsed = new DataPoint(i + 1, Used);
                             // Same rule mirrored: the used label is hidden below 1% of free space,
                             // and always shown when free space is 0.
                             pointUsed.Label = Free != 0 && (Used * 1d / (Free * 1d)) < 0.01 ? "" : FormatByteAmountToString(Used);

@@ -61,7 +61,7 @@ namespace EvnoDor
         {
             // IntervalCheckSec is not derived in this class, so the caller must set it before
             // Init. A Windows Forms timer rejects an interval below 1.
-            MainTimer.Interval = (int)((decimal)1000 * IntervalCheckSec);
+            MainTimer.Interval = (int)(1000 * IntervalCheckSec);
 
             // Must be set before base.Init, because InitChart divides it to space the grid lines
             // and labels.
@@ -174,7 +174,7 @@ namespace EvnoDor
 
             DateTime CheckTimeEnd = itemCurrent.Time;
             // Seconds per X slot, 60 / 600 = 0.1 with defaults.
-            double checkIntervalSeconds = (double)(IntervalShowMin) * 60 / (double)(XDOTS_PER_SCREEN);
+            double checkIntervalSeconds = IntervalShowMin * 60.0 / XDOTS_PER_SCREEN;
             DateTime CheckTimeStart = CheckTimeEnd.AddSeconds(-checkIntervalSeconds);
 
             // rowIndex walks log rows from newest to oldest. slotIndex walks chart slots from right
@@ -208,13 +208,13 @@ namespace EvnoDor
                     {
                         CheckTimeEnd = itemCurrent.Time;
                         CheckTimeStart = CheckTimeEnd.AddSeconds(-checkIntervalSeconds);
-                        BreakSeries.Points.Add(new DataPoint(slotIndex, (double)AxisYMax));
-                        BreakSeries.Points.Add(new DataPoint(slotIndex, (double)AxisYMin));
-                        BreakSeries.Points.Add(new DataPoint(slotIndex, (double)AxisYMin) { IsEmpty = true });
+                        BreakSeries.Points.Add(new DataPoint(slotIndex, AxisYMax));
+                        BreakSeries.Points.Add(new DataPoint(slotIndex, AxisYMin));
+                        BreakSeries.Points.Add(new DataPoint(slotIndex, AxisYMin) { IsEmpty = true });
                         foreach (KeyValuePair<int, int> Found in MeasureFound)
                         {
-                            Measures[Found.Value].Series.Points.Add(new DataPoint(slotIndex, (double)itemPreviousUploaded.YItems[Found.Key]));
-                            Measures[Found.Value].Series.Points.Add(new DataPoint(slotIndex, (double)AxisYMin) { IsEmpty = true });
+                            Measures[Found.Value].Series.Points.Add(new DataPoint(slotIndex, itemPreviousUploaded.YItems[Found.Key]));
+                            Measures[Found.Value].Series.Points.Add(new DataPoint(slotIndex, AxisYMin) { IsEmpty = true });
                         }
                         itemPreviousUploaded = null;
                         isBreakPoint = true;
@@ -264,9 +264,9 @@ namespace EvnoDor
             if (slotIndex != 0)
             {
                 // чистим ненужную часть графика (осталось некоторое время в начале)
-                BreakSeries.Points.Add(new DataPoint((double)slotIndex, (double)AxisYMax));
-                BreakSeries.Points.Add(new DataPoint((double)slotIndex, (double)AxisYMin));
-                BreakSeries.Points.Add(new DataPoint((double)slotIndex, (double)AxisYMin) { IsEmpty = true });
+                BreakSeries.Points.Add(new DataPoint(slotIndex, AxisYMax));
+                BreakSeries.Points.Add(new DataPoint(slotIndex, AxisYMin));
+                BreakSeries.Points.Add(new DataPoint(slotIndex, AxisYMin) { IsEmpty = true });
             }
 
             MainChartArea.AxisX.Minimum = 0;

@@ -195,7 +195,7 @@ namespace EvnoDor
                                                     case "SKIPIDENTICVALUES":
                                                         // Only a value of "true", in any letter case, turns
                                                         // skipping on; any other text turns it off.
-                                                        measure.SkipIdenticValues = (attr.Value.ToUpper() == "TRUE") ? true : false; break;
+                                                        measure.SkipIdenticValues = attr.Value.ToUpper() == "TRUE"; break;
                                                 }
                                             }
 
