@@ -105,8 +105,7 @@ namespace EvnoDor
                 // 0:40. For 0.5, round gives 0, leaving 30 s.
                 TimeSpan time = new TimeSpan(0, (int)Math.Round(min), (int)((min - Math.Round(min)) * 60));
                 string lbltxt = (time.Hours * 60 + time.Minutes).ToString("00") + ":" + time.ToString("ss");
-                CustomLabel Temp = new CustomLabel(nextLabelFrom, nextLabelFrom + XDOTS_PER_SCREEN / XMAJOR_GRIDS, lbltxt, 0, LabelMarkStyle.Box);
-                MainChartArea.AxisX.CustomLabels.Add(Temp);
+                MainChartArea.AxisX.CustomLabels.Add(new CustomLabel(nextLabelFrom, nextLabelFrom + XDOTS_PER_SCREEN / XMAJOR_GRIDS, lbltxt, 0, LabelMarkStyle.Box));
                 nextLabelFrom = nextLabelFrom + XDOTS_PER_SCREEN / XMAJOR_GRIDS;
             }
 
@@ -116,8 +115,7 @@ namespace EvnoDor
             // add one on the right while the count stays at XDOTS_PER_SCREEN.
             for (int i = 0; i < XDOTS_PER_SCREEN; i++)
             {
-                DataPoint point = new DataPoint(0, 0d);
-                MainChartSerie.Points.Add(point);
+                MainChartSerie.Points.Add(new DataPoint(0, 0d));
             }
         }
 
@@ -139,9 +137,8 @@ namespace EvnoDor
 
             if (chartUpdatePaused == false)
             {
-                DataPoint point = new DataPoint(0, value);
                 MainChartSerie.Points.RemoveAt(0);
-                MainChartSerie.Points.Add(point);
+                MainChartSerie.Points.Add(new DataPoint(0, value));
 
                 string fancy = string.Empty;
                 // Pads single-digit loads with two spaces so the title text does not jump when the
@@ -172,8 +169,7 @@ namespace EvnoDor
                     CPUValue = ListCPUValues[i - (XDOTS_PER_SCREEN - ListCPUValues.Count)];
                 }
 
-                DataPoint point = new DataPoint(0, CPUValue);
-                MainChartSerie.Points.Add(point);
+                MainChartSerie.Points.Add(new DataPoint(0, CPUValue));
             }
         }
 

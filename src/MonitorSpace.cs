@@ -126,12 +126,10 @@ namespace EvnoDor
             // которые позволят задать граничные проезды и соответствующие им текстовые подписи
             for (int i = 0; i < ListDisks.Count; i++)
             {
-                string lbltxt = ListDisks[i];
                 // Spans i + 0.5 to i + 1.5, so the label is centred under the bar drawn at x = i +
                 // 1.
-                CustomLabel Temp = new CustomLabel(i + 0.5, i + 1.5, lbltxt, 0, LabelMarkStyle.Box);
                 // добавим в коллекцию CustomLabels
-                MainChartArea.AxisX.CustomLabels.Add(Temp);
+                MainChartArea.AxisX.CustomLabels.Add(new CustomLabel(i + 0.5, i + 1.5, ListDisks[i], 0, LabelMarkStyle.Box));
             }
         }
 

@@ -118,8 +118,7 @@ namespace EvnoDor
                 decimal min = IntervalShowMin / (decimal)XMAJOR_GRIDS * (i + 1);
                 TimeSpan time = new TimeSpan(0, (int)Math.Round(min), (int)((min - Math.Round(min)) * 60));
                 string lbltxt = (time.Hours * 60 + time.Minutes).ToString("00") + ":" + time.ToString("ss");
-                CustomLabel Temp = new CustomLabel(nextLabelFrom, nextLabelFrom + XDOTS_PER_SCREEN / XMAJOR_GRIDS, lbltxt, 0, LabelMarkStyle.Box);
-                MainChartArea.AxisX.CustomLabels.Add(Temp);
+                MainChartArea.AxisX.CustomLabels.Add(new CustomLabel(nextLabelFrom, nextLabelFrom + XDOTS_PER_SCREEN / XMAJOR_GRIDS, lbltxt, 0, LabelMarkStyle.Box));
                 nextLabelFrom = nextLabelFrom + XDOTS_PER_SCREEN / XMAJOR_GRIDS;
             }
 
@@ -296,8 +295,7 @@ namespace EvnoDor
                     return 1;
                 else
                 {
-                    int retval = x.Time.CompareTo(y.Time);
-                    return retval;
+                    return x.Time.CompareTo(y.Time);
                 }
             }
         }

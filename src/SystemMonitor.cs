@@ -87,12 +87,10 @@ namespace EvnoDor
         private void LoadScreensConfig()
         {
                 string path = CFTools.StartupPath + "\\" + PluginPath + ConfigurationFile;
-                string str_out;
 
                 if (!File.Exists(path))
                 {
-                    str_out = "SystemMonitor Не найден файл настроек! " + path;
-                    ShowOkDialog(str_out);
+                    ShowOkDialog("SystemMonitor Не найден файл настроек! " + path);
                     return;
                 }
 
@@ -511,8 +509,7 @@ namespace EvnoDor
             // Returning to the plugin shows the screen that was current when it was hidden.
             if (ListScreens.Count > 0)
             {
-                var scr = ListScreens[CurrentScreenId];
-                ActivateScreen(scr);
+                ActivateScreen(ListScreens[CurrentScreenId]);
             }
 
             // Pass to base show method
@@ -629,8 +626,7 @@ namespace EvnoDor
 
         public override DialogResult CF_pluginShowSetup()
         {
-            DialogResult result = DialogResult.Cancel;
-            return result;
+            return DialogResult.Cancel;
         }
 
 
@@ -693,12 +689,10 @@ namespace EvnoDor
                 }
 
                 //hide old screen
-                var scrOld = ListScreens[oldScreen];
-                DeactivateScreen(scrOld);
+                DeactivateScreen(ListScreens[oldScreen]);
 
                 //activate new screen
-                var scr = ListScreens[CurrentScreenId];
-                ActivateScreen(scr);
+                ActivateScreen(ListScreens[CurrentScreenId]);
             }
         }
 
@@ -722,12 +716,10 @@ namespace EvnoDor
                 }
 
                 //hide old screen
-                var scrOld = ListScreens[oldScreen];
-                DeactivateScreen(scrOld);
+                DeactivateScreen(ListScreens[oldScreen]);
 
                 //activate new screen
-                var scr = ListScreens[CurrentScreenId];
-                ActivateScreen(scr);
+                ActivateScreen(ListScreens[CurrentScreenId]);
             }
         }
 
