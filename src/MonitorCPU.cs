@@ -74,8 +74,6 @@ namespace EvnoDor
 
             MainChartArea.AxisY.IntervalType = DateTimeIntervalType.Number;
             MainChartSerie.BorderWidth = 2;
-            MainChartSerie.ChartType = SeriesChartType.Area;
-            MainChartSerie.Color = GraphColor;
             MainChart.Series.Add(MainChartSerie);
 
             MainChartArea.AxisY.Minimum = 0;
