@@ -138,14 +138,14 @@ namespace EvnoDor
                 MainChartSerie.Points.RemoveAt(0);
                 MainChartSerie.Points.Add(new DataPoint(0, value));
 
-                string fancy = string.Empty;
+                string padding = string.Empty;
                 // Pads single-digit loads with two spaces so the title text does not jump when the
                 // load crosses 10%.
                 if (Math.Round((double)value) < 10)
                 {
-                    fancy = "  ";
+                    padding = "  ";
                 }
-                MainChartTitle.Text = string.Format(fancy + "{0:n0}% CPU     аптайм {1:00}:{2:mm}", value, (int)Time.TotalHours, Time);
+                MainChartTitle.Text = string.Format(padding + "{0:n0}% CPU     аптайм {1:00}:{2:mm}", value, (int)Time.TotalHours, Time);
             }
 
         }

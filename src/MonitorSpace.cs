@@ -148,18 +148,18 @@ namespace EvnoDor
             SerieFree.Points.Clear();
             SerieUsed.Points.Clear();
 
-            foreach (DriveInfo D in DriveInfo.GetDrives())
+            foreach (DriveInfo drive in DriveInfo.GetDrives())
             {
-                if (D.IsReady)
+                if (drive.IsReady)
                 {
                     for (int i = 0; i < ListDisks.Count; i++)
                     {
                         // "C:\\" becomes "C" to match the ListDisks entries. Duplicate entries
                         // each get their own bar.
-                        if (ListDisks[i] == D.Name.Replace(":\\", ""))
+                        if (ListDisks[i] == drive.Name.Replace(":\\", ""))
                         {
-                            long Free = D.TotalFreeSpace;
-                            long Used = D.TotalSize - D.TotalFreeSpace;
+                            long Free = drive.TotalFreeSpace;
+                            long Used = drive.TotalSize - drive.TotalFreeSpace;
 
                             DataPoint pointFree = new DataPoint(i + 1, Free);
                             // Hides the free label when free space is under 1% of used space,

@@ -64,9 +64,9 @@ namespace EvnoDor
                         {
                             using (StreamReader fstreamReader = new StreamReader(LogFolderPath +filename))
                             {
-                                string fline = fstreamReader.ReadLine();
-                                string[] fmass = fline.Split('\t');
-                                foreach (string item in fmass)
+                                string headerLine = fstreamReader.ReadLine();
+                                string[] headerFields = headerLine.Split('\t');
+                                foreach (string item in headerFields)
                                 {
                                     LogFieldNames.Add(item);
                                 }
@@ -134,14 +134,14 @@ namespace EvnoDor
             List<string> lines = null;
 
             bool success = false;
-            int tryes = 0;
+            int tries = 0;
             // A read can fail while the monitor is still writing the file, so it is retried up to
             // 10 times, 50 ms apart; if every try fails, lines stays null and nothing is loaded.
-            while (!success & tryes < 10)
+            while (!success & tries < 10)
             {
                 try
                 {
-                    tryes++;
+                    tries++;
                     lines = File.ReadAllLines(LogFolderPath + LogFile.FileName).ToList();
                     success = true;
                 }
@@ -168,18 +168,18 @@ namespace EvnoDor
             for (int iLineNo = startLineNo; iLineNo < lines.Count; iLineNo++)
             {
                 string line = lines[iLineNo];
-                string[] mass = line.Split('\t');
+                string[] fields = line.Split('\t');
 
                 SpeedFanLogItem LogItem = new SpeedFanLogItem();
                 LogItem.FileName = LogFile.FileName;
                 LogItem.LineNo = iLineNo;
                 try
                 {
-                    for (int i = 0; i < mass.Length; i++)
+                    for (int i = 0; i < fields.Length; i++)
                     {
                         if (i == 0)
                         {
-                            double XItem = Convert.ToDouble(mass[i]);
+                            double XItem = Convert.ToDouble(fields[i]);
                             LogItem.XItem = XItem;
                             // The first column is seconds since midnight of the file's date, e.g.
                             // 3600 on 20240101 gives 01:00.
@@ -187,7 +187,7 @@ namespace EvnoDor
                         }
                         else
                         {
-                            LogItem.YItems.Add(Convert.ToDouble(mass[i]));
+                            LogItem.YItems.Add(Convert.ToDouble(fields[i]));
                         }
 
                     }

@@ -105,7 +105,7 @@ namespace EvnoDor
                         // Nullable values tell a missing attribute apart from a given one. A
                         // monitor type that needs a missing number throws
                         // InvalidOperationException on .Value.
-                        ScreenType? typeP = null;
+                        ScreenType? screenType = null;
                         int? refreshRateSec = null;
                         int? intervalShowMin = null;
                         int? dataIntervalSec = null;
@@ -124,7 +124,7 @@ namespace EvnoDor
                             switch (attr.Name.ToUpper())
                             {
                                 case "TYPE":
-                                    typeP = StringToScreenType(attr.Value); break;
+                                    screenType = StringToScreenType(attr.Value); break;
                                 case "REFRESHRATESEC":
                                     refreshRateSec = Int32.Parse(attr.Value); break;
                                 case "INTERVALSHOWMIN":
@@ -143,9 +143,9 @@ namespace EvnoDor
                         }
 
                         // Set
-                        if (typeP != null)
+                        if (screenType != null)
                         {
-                            Screen screen = new Screen(typeP.Value);
+                            Screen screen = new Screen(screenType.Value);
 
                             switch (screen.ScreenType)
                             { 
